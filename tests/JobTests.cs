@@ -188,4 +188,16 @@ public class JobTests
 		}
 	}
 
+	[Fact]
+	public void Episode_end_begins_the_next_clean()
+	{
+		Actor actor = Start_at_free_spot(5);
+		Scene.Press(actor, " ");
+		// the second floor on the last step
+		Scene.Press(actor, " ");
+		Assert.Equal(0, actor.StepCount);
+		Assert.Equal(City_size(actor.ct_access), actor.container.childCount);
+		Scene.Press(actor, "w");
+		Assert.Equal(-0.02f, actor.GetCumulativeReward(), 4);
+	}
 }

@@ -45,6 +45,7 @@ public class Actor : Agent
     {
 		built = new List<GameObject>();
 		heights = new List<int>();
+		being_built_index = -1;
 		float min = UnityEngine.Random.Range(-1f * border, border);
 		float max = UnityEngine.Random.Range(-1f * border, border);
 
