@@ -65,7 +65,7 @@ namespace Unity.MLAgents.Sensors
 {
 	public class VectorSensor
 	{
-		public readonly List<float> observations = new System.Collections.Generic.List<float>();
+		public readonly List<float> observations = new List<float>();
 		public void AddObservation(float observation) { observations.Add(observation); }
 		public void AddObservation(bool observation) { observations.Add(observation ? 1f : 0f); }
 	}
