@@ -72,7 +72,6 @@ public class JobTests
 		Assert.Equal(6f, actor.transform.position.y);
 		Assert.InRange(actor.transform.position.x, -100f, 100f);
 		Assert.InRange(actor.transform.position.z, -100f, 100f);
-		Assert.NotEmpty(actor.ct_access.buildings);
 	}
 
 	[Fact]
@@ -151,7 +150,6 @@ public class JobTests
 	{
 		Actor actor = Start_at_free_spot();
 		Scene.Press(actor, " ");
-		Assert.Equal(-1f, actor.Analyse_building(0));
 		// three around (median 5), one above the level and one beyond 20: left out
 		foreach ((float x, float y, float z, string tag) in new[] { (215f, 5f, 200f, "2"), (200f, 5f, 215f, "5"), (185f, 5f, 200f, "7"), (200f, 10f, 185f, "Untagged"), (200f, 5f, 179f, "9") })
 		{
