@@ -103,6 +103,12 @@ public class JobTests
 		Scene.Press(actor, "s");
 		// nothing of the city around: the building scores -1
 		Assert.Equal(-0.09f - 0.04f + 0.1f - 1f, actor.GetCumulativeReward(), 4);
+		// nor is an own tower a city building: the next, 15 from the first, scores -1 too
+		Scene.Press(actor, "s");
+		Scene.Press(actor, "s");
+		Scene.Press(actor, " ");
+		Scene.Press(actor, "s");
+		Assert.Equal(-0.09f - 0.12f + 0.2f - 2f, actor.GetCumulativeReward(), 4);
 	}
 
 	[Fact]
