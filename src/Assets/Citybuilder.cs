@@ -141,22 +141,22 @@ public class Citybuilder : MonoBehaviour
 			Vector3 target_location = neighbour.transform.localPosition;
 			List<Vector3> possible_places = new List<Vector3>();
 
-			Vector3 ee = target_location;
-			ee.x += distance;
-			possible_places.Add(ee);
+			Vector3 right_place = target_location;
+			right_place.x += distance;
+			possible_places.Add(right_place);
 
 
-			Vector3 ff = target_location;
-			ff.x -= distance;
-			possible_places.Add(ff);
+			Vector3 left_place = target_location;
+			left_place.x -= distance;
+			possible_places.Add(left_place);
 
-			Vector3 ax = target_location;
-			ax.z += distance;
-			possible_places.Add(ax);
+			Vector3 front_place = target_location;
+			front_place.z += distance;
+			possible_places.Add(front_place);
 
-			Vector3 ab = target_location;
-			ab.z -= distance;
-			possible_places.Add(ab);
+			Vector3 back_place = target_location;
+			back_place.z -= distance;
+			possible_places.Add(back_place);
 
 			Shuffle(possible_places);
 
@@ -164,9 +164,9 @@ public class Citybuilder : MonoBehaviour
             {
 				if(Check_possibility(poss, distance))
                 {
-					Vector3 part3 = poss;
-					part3.y += 5f;
-					buildings.Add(Instantiate(building_block, part3, Quaternion.identity, container));
+					Vector3 building_position = poss;
+					building_position.y += 5f;
+					buildings.Add(Instantiate(building_block, building_position, Quaternion.identity, container));
 					total_buildings--;
 					break;
 				}
@@ -179,12 +179,12 @@ public class Citybuilder : MonoBehaviour
 			counter_val--;
 			
 		}
-		int number_buildings = UnityEngine.Random.Range(1, 10);
+		int height_limit = UnityEngine.Random.Range(1, 10);
 		
 		foreach (GameObject build in buildings)
         {
 
-			int build_n = UnityEngine.Random.Range(1, number_buildings);
+			int build_n = UnityEngine.Random.Range(1, height_limit);
 			for (int i = 1; i < build_n; i++)
 			{
 				Vector3 up = build.transform.position;
