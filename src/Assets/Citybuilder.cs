@@ -82,7 +82,7 @@ public class Citybuilder : MonoBehaviour
 
 
 
-		int x_half_streets = (int)UnityEngine.Random.Range(0, 4);
+		int x_half_streets = UnityEngine.Random.Range(0, 4);
 		for (int k = 0; k <= x_half_streets; k++)
 		{
 			float x_road_str = 5f;
@@ -97,7 +97,7 @@ public class Citybuilder : MonoBehaviour
 			}
 		}
 
-		int z_half_streets = (int)UnityEngine.Random.Range(0, 4);
+		int z_half_streets = UnityEngine.Random.Range(0, 4);
 		for (int k = 0; k <= z_half_streets; k++)
 		{
 			float z_road_str = 5f;
@@ -122,17 +122,17 @@ public class Citybuilder : MonoBehaviour
 		{
 			GameObject neighbour = street_block;
 			float distance = -1;
-			int rand = (int)UnityEngine.Random.Range(0, 2);
+			int rand = UnityEngine.Random.Range(0, 2);
 			int index_chose = -1;
 			switch (rand)
             {
                 case 0:
-					index_chose = (int)UnityEngine.Random.Range(0, road_blocks.Count);
+					index_chose = UnityEngine.Random.Range(0, road_blocks.Count);
 					neighbour = road_blocks[index_chose];
 					distance = 20f;
                     break;
 				case 1:
-					index_chose = (int)UnityEngine.Random.Range(0, street_blocks.Count);
+					index_chose = UnityEngine.Random.Range(0, street_blocks.Count);
 					neighbour = street_blocks[index_chose];
 					distance = 10f;
 					break;
