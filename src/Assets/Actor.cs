@@ -46,26 +46,26 @@ public class Actor : Agent
 		built = new List<GameObject>();
 		heights = new List<int>();
 		being_built_index = -1;
-		float min = UnityEngine.Random.Range(-1f * border, border);
-		float max = UnityEngine.Random.Range(-1f * border, border);
+		float start_x = UnityEngine.Random.Range(-1f * border, border);
+		float start_z = UnityEngine.Random.Range(-1f * border, border);
 
-		transform.position = new Vector3(min, transform.position.y, max);
+		transform.position = new Vector3(start_x, transform.position.y, start_z);
 		ct_access.Create_city();
 	}
     public bool Place_building()
     {
 		being_built_index = -1;
-		Vector3 target_postiion = transform.position;
-		target_postiion.y--;
+		Vector3 target_position = transform.position;
+		target_position.y--;
 
 		int max_height_new = 1;
 		int index = -1;
 
 		for(int i = 0; i < built.Count; i++)
         {
-			if(Vector3.Distance(target_postiion, built[i].transform.position) < 10f)
+			if(Vector3.Distance(target_position, built[i].transform.position) < 10f)
             {
-				if (built[i].transform.position == target_postiion)
+				if (built[i].transform.position == target_position)
 				{
 					max_height_new = heights[i] + 1;
 					index = i; 
@@ -78,29 +78,29 @@ public class Actor : Agent
         }
 		for(int i = 0; i < ct_access.buildings.Count; i++)
         {
-			if (Vector3.Distance(target_postiion, ct_access.buildings[i].transform.position) < 10f)
+			if (Vector3.Distance(target_position, ct_access.buildings[i].transform.position) < 10f)
 			{
 				return false;
 			}
 		}
 		for (int i = 0; i < ct_access.street_blocks.Count; i++)
 		{
-			if (Vector3.Distance(target_postiion, ct_access.street_blocks[i].transform.position) < 10f)
+			if (Vector3.Distance(target_position, ct_access.street_blocks[i].transform.position) < 10f)
 			{
 				return false;
 			}
 		}
 		for (int i = 0; i < ct_access.road_blocks.Count; i++)
 		{
-			if (Vector3.Distance(target_postiion, ct_access.road_blocks[i].transform.position) < 10f)
+			if (Vector3.Distance(target_position, ct_access.road_blocks[i].transform.position) < 10f)
 			{
 				return false;
 			}
 		}
 		if(max_height_new < 10)
         {
-			target_postiion.y += (max_height_new - 1) * 10f;
-			GameObject bb = Instantiate(building_template, target_postiion, Quaternion.identity, container);
+			target_position.y += (max_height_new - 1) * 10f;
+			GameObject bb = Instantiate(building_template, target_position, Quaternion.identity, container);
 			bb.tag = "1";
 			if(max_height_new == 1)
             {
@@ -162,18 +162,18 @@ public class Actor : Agent
             {
 				heights[i] = Int32.Parse(buildings_around[i].transform.tag);
 			}
-			float mean_height;
+			float median_height;
 			if (heights.Length != 0)
 			{
 				Array.Sort(heights);
-				mean_height = heights[heights.Length / 2];
+				median_height = heights[heights.Length / 2];
 			}
 			else
 			{
-				mean_height = 0;
+				median_height = 0;
 			}
 			float sigma = 1f;
-			float difference = Math.Abs(Int32.Parse(target.tag.Substring(1)) - mean_height);
+			float difference = Math.Abs(Int32.Parse(target.tag.Substring(1)) - median_height);
 			if(difference <= sigma)
             {
 				r += 1f;
