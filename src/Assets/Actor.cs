@@ -35,8 +35,8 @@ public class Actor : Agent
 	}
     public override void CollectObservations(VectorSensor sensor)
     {
-		sensor.AddObservation(transform.position.x / 100f);
-		sensor.AddObservation(transform.position.z / 100f);
+		sensor.AddObservation(transform.position.x / border);
+		sensor.AddObservation(transform.position.z / border);
 		sensor.AddObservation(being_built_index == -1);
 
 	}
